@@ -1,7 +1,6 @@
 using System;
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
-using Microsoft.SharePoint.WebControls;
 
 namespace Dorvinex.Sharepoint.XSPMT.BannerFeatures
 {

@@ -1,11 +1,7 @@
 using System;
 using System.Web;
 using Microsoft.SharePoint;
-using Microsoft.SharePoint.WebControls;
-using Microsoft.SharePoint.Utilities;
-using Microsoft.SharePoint.WebPartPages;
 using System.Web.UI.WebControls;
-using Microsoft.SharePoint.Security;
 using System.Web.UI;
 
 namespace Dorvinex.Sharepoint.XSPMT.BannerFeatures

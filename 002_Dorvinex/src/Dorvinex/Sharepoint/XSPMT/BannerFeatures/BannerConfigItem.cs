@@ -1,6 +1,5 @@
 using Microsoft.SharePoint;
 using Microsoft.SharePoint.Administration;
-using Microsoft.SharePoint.Navigation;
 using System;
 
 namespace Dorvinex.Sharepoint.XSPMT.BannerFeatures
