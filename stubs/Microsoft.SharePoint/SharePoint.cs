@@ -263,7 +263,7 @@ namespace Microsoft.SharePoint
 
         public bool ContainsField(string fieldName)
         {
-            return fields.Any(f => string.Equals(f.InternalName, fieldName, StringComparison.OrdinalIgnoreCase));
+            return Find(fieldName) != null;
         }
 
         /// <summary>Adds a column and returns its internal name.</summary>
@@ -275,12 +275,17 @@ namespace Microsoft.SharePoint
 
         public SPField GetField(string internalName)
         {
-            SPField field = fields.FirstOrDefault(f => string.Equals(f.InternalName, internalName, StringComparison.OrdinalIgnoreCase));
+            SPField field = Find(internalName);
             if (field == null)
             {
                 throw new ArgumentException("No field " + internalName);
             }
             return field;
+        }
+
+        private SPField Find(string internalName)
+        {
+            return fields.FirstOrDefault(f => string.Equals(f.InternalName, internalName, StringComparison.OrdinalIgnoreCase));
         }
     }
 
