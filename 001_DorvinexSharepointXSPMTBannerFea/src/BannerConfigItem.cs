@@ -50,7 +50,8 @@ namespace Dorvinex.Sharepoint.XSPMT.BannerFeatures
             // administration site.
             SPSecurity.RunWithElevatedPrivileges(delegate()
             {
-                using (SPWeb web = centralWeb.Sites[0].OpenWeb())
+                using (SPSite site = centralWeb.Sites[0])
+                using (SPWeb web = site.OpenWeb())
                 {
                     try
                     {
@@ -113,7 +114,8 @@ namespace Dorvinex.Sharepoint.XSPMT.BannerFeatures
             SPAdministrationWebApplication centralWeb = SPAdministrationWebApplication.Local;
             SPSecurity.RunWithElevatedPrivileges(delegate()
             {
-                using (SPWeb web = centralWeb.Sites[0].OpenWeb())
+                using (SPSite site = centralWeb.Sites[0])
+                using (SPWeb web = site.OpenWeb())
                 {
                     SPList configList = null;
                     try
@@ -135,7 +137,7 @@ namespace Dorvinex.Sharepoint.XSPMT.BannerFeatures
                         web.Lists.Add("XSPMT Config", "Configurations for XSPMT Banner", SPListTemplateType.GenericList);
                         configList = web.Lists["XSPMT Config"];
                         AddFieldValue("Activated", configList, SPFieldType.Boolean);
-                        AddFieldValue("BannerHTML", configList, SPFieldType.Text);
+                        AddFieldValue("BannerHTML", configList, SPFieldType.Note);
                         AddFieldValue("SiteID", configList, SPFieldType.Guid);
                         configList.OnQuickLaunch = false;
                         configList.Update();
@@ -188,6 +190,7 @@ namespace Dorvinex.Sharepoint.XSPMT.BannerFeatures
                             item["BannerHTML"] = "<div align=\"center\" style=\"border:3px;background-color:yellow;\"><font face=\"Arial\"><br/>Final Migration of <a href=\"http://www.abc.com/\">http://www.abc.com/</a> to <a href=\"http://www.xyz.com/\">http://www.xyz.com/</a> is scheduled on <br/>{Start time here} to {End time here}.<br/><br/>Thank you for your co-operation.</font></div>";
                             item["SiteID"] = site.ID;
                             item.Update();
+                            site.Dispose();
                         }
                     }
                 }

@@ -233,8 +233,15 @@ namespace Microsoft.SharePoint
             set { values[fieldName] = value; }
         }
 
+        /// <summary>Saves the item; a single line of text holds 255 characters at most.</summary>
         public void Update()
         {
+            SPField tooLong = list.Fields.All.FirstOrDefault(field =>
+                field.Type == SPFieldType.Text && Convert.ToString(this[field.InternalName]).Length > 255);
+            if (tooLong != null)
+            {
+                throw new ArgumentException("Field " + tooLong.InternalName + " holds 255 characters at most");
+            }
             if (!list.Items.All.Contains(this))
             {
                 list.Items.All.Add(this);
@@ -250,16 +257,18 @@ namespace Microsoft.SharePoint
     public class SPField
     {
         public string InternalName { get; private set; }
+        internal SPFieldType Type { get; private set; }
 
-        internal SPField(string internalName)
+        internal SPField(string internalName, SPFieldType type)
         {
             InternalName = internalName;
+            Type = type;
         }
     }
 
     public class SPFieldCollection
     {
-        private readonly List<SPField> fields = new List<SPField>();
+        internal readonly List<SPField> All = new List<SPField>();
 
         public bool ContainsField(string fieldName)
         {
@@ -269,7 +278,7 @@ namespace Microsoft.SharePoint
         /// <summary>Adds a column and returns its internal name.</summary>
         public string Add(string displayName, SPFieldType type, bool required)
         {
-            fields.Add(new SPField(displayName));
+            All.Add(new SPField(displayName, type));
             return displayName;
         }
 
@@ -285,7 +294,7 @@ namespace Microsoft.SharePoint
 
         private SPField Find(string internalName)
         {
-            return fields.FirstOrDefault(f => string.Equals(f.InternalName, internalName, StringComparison.OrdinalIgnoreCase));
+            return All.FirstOrDefault(f => string.Equals(f.InternalName, internalName, StringComparison.OrdinalIgnoreCase));
         }
     }
 

@@ -45,7 +45,8 @@ namespace Dorvinex.Sharepoint.XSPMT.BannerFeatures
             // which ordinary page users cannot read or write.
             SPSecurity.RunWithElevatedPrivileges(() =>
             {
-                using (var xspmtweb = centralWeb.Sites[0].OpenWeb())
+                using (var site = centralWeb.Sites[0])
+                using (var xspmtweb = site.OpenWeb())
                 {
                     try
                     {
@@ -111,7 +112,8 @@ namespace Dorvinex.Sharepoint.XSPMT.BannerFeatures
             var centralWeb = SPAdministrationWebApplication.Local;
             SPSecurity.RunWithElevatedPrivileges(() =>
             {
-                using (var web = centralWeb.Sites[0].OpenWeb())
+                using (var site = centralWeb.Sites[0])
+                using (var web = site.OpenWeb())
                 {
                     Microsoft.SharePoint.SPList configList = null;
                     try
@@ -183,6 +185,7 @@ namespace Dorvinex.Sharepoint.XSPMT.BannerFeatures
                             item["BannerHTML"] = @"<div align=""center"" style=""border:3px;background-color:yellow;""><font face=""Arial""><br/>Final Migration of <a href=""http://www.abc.com/"">http://www.abc.com/</a> to <a href=""http://www.xyz.com/"">http://www.xyz.com/</a> is scheduled on <br/>{Start time here} to {End time here}.<br/><br/>Thank you for your co-operation.</font></div>";
                             item["SiteID"] = site.ID;
                             item.Update();
+                            site.Dispose();
                         }
                     }
                 }
