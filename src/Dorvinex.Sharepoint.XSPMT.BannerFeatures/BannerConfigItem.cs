@@ -136,9 +136,9 @@ namespace Dorvinex.Sharepoint.XSPMT.BannerFeatures
                         // seeded rows can set Activated, BannerHTML and SiteID.
                         web.Lists.Add("XSPMT Config", "Configurations for XSPMT Banner", SPListTemplateType.GenericList);
                         configList = web.Lists["XSPMT Config"];
-                        AddFieldValue("Activated", configList, SPFieldType.Boolean);
-                        AddFieldValue("BannerHTML", configList, SPFieldType.Note);
-                        AddFieldValue("SiteID", configList, SPFieldType.Guid);
+                        AddField("Activated", configList, SPFieldType.Boolean);
+                        AddField("BannerHTML", configList, SPFieldType.Note);
+                        AddField("SiteID", configList, SPFieldType.Guid);
                         configList.OnQuickLaunch = false;
                         configList.Update();
                         InitializeConfigList(configList);
@@ -148,20 +148,20 @@ namespace Dorvinex.Sharepoint.XSPMT.BannerFeatures
             });
         }
 
-        private static void AddFieldValue(string pFieldName, SPList configList, SPFieldType pFiledType)
+        private static void AddField(string pFieldName, SPList configList, SPFieldType pFieldType)
         {
-            SPFieldCollection siteColumns = configList.Fields;
+            SPFieldCollection fields = configList.Fields;
             // Existing columns are skipped, so a repeated call adds no duplicate.
-            if (!siteColumns.ContainsField(pFieldName))
+            if (!fields.ContainsField(pFieldName))
             {
                 // Add returns the internal name, which can differ from the display name, so the
                 // field is looked up by that name before it goes into the default view.
-                string internalColumnName = configList.Fields.Add(pFieldName, pFiledType, true);
-                SPField field = siteColumns.GetField(internalColumnName);
-                SPView true_view = configList.DefaultView;
-                SPViewFieldCollection viewFields = true_view.ViewFields;
+                string internalColumnName = configList.Fields.Add(pFieldName, pFieldType, true);
+                SPField field = fields.GetField(internalColumnName);
+                SPView view = configList.DefaultView;
+                SPViewFieldCollection viewFields = view.ViewFields;
                 viewFields.Add(field);
-                true_view.Update();
+                view.Update();
             }
         }
 

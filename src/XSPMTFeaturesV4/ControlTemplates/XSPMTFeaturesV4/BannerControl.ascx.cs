@@ -32,16 +32,16 @@ namespace XSPMTFeaturesV4.ControlTemplates.XSPMTFeaturesV4
                      {
                          BannerConfigItem ConfigItem = null;
                          Guid CurrentSiteId = Guid.Empty;
-                         string CurrentSiteUrlR = "";
+                         string CurrentSiteUrl = "";
 
                          // The SPSite is opened only to read its ID and URL and is disposed before
                          // the config lookup.
                          using (SPSite site = new SPSite(Request.Url.AbsoluteUri))
                          {
                              CurrentSiteId = site.ID;
-                             CurrentSiteUrlR = site.Url;
+                             CurrentSiteUrl = site.Url;
                          }
-                         ConfigItem = new BannerConfigItem(CurrentSiteId, CurrentSiteUrlR);
+                         ConfigItem = new BannerConfigItem(CurrentSiteId, CurrentSiteUrl);
                          if (ConfigItem.Activated)
                          {
                              // The stored markup is HTML-decoded before being written, so

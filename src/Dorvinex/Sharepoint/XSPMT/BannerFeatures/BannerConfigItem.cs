@@ -129,9 +129,9 @@ namespace Dorvinex.Sharepoint.XSPMT.BannerFeatures
                         web.Lists.Add("XSPMT Config", "Configurations for XSPMT Banner", Microsoft.SharePoint.SPListTemplateType.GenericList);
                         configList = web.Lists["XSPMT Config"];
 
-                        AddFieldValue("Activated", configList, SPFieldType.Boolean);
-                        AddFieldValue("BannerHTML", configList, SPFieldType.Note);
-                        AddFieldValue("SiteID", configList, SPFieldType.Guid);
+                        AddField("Activated", configList, SPFieldType.Boolean);
+                        AddField("BannerHTML", configList, SPFieldType.Note);
+                        AddField("SiteID", configList, SPFieldType.Guid);
 
                         configList.OnQuickLaunch = false;
                         configList.Update();
@@ -149,16 +149,16 @@ namespace Dorvinex.Sharepoint.XSPMT.BannerFeatures
         /// Adds a required column and shows it in the default view; an existing column of that name
         /// is left as it is.
         /// </summary>
-        private static void AddFieldValue(string pFieldName, Microsoft.SharePoint.SPList configList, SPFieldType pFiledType)
+        private static void AddField(string pFieldName, Microsoft.SharePoint.SPList configList, SPFieldType pFieldType)
         {
             var fields = configList.Fields;
             if (!fields.ContainsField(pFieldName))
             {
-                var lField = configList.Fields.Add(pFieldName, pFiledType, true);
-                var lHPQuote = fields.GetField(lField);
+                var internalColumnName = configList.Fields.Add(pFieldName, pFieldType, true);
+                var field = fields.GetField(internalColumnName);
                 var view = configList.DefaultView;
                 var viewFields = view.ViewFields;
-                viewFields.Add(lHPQuote);
+                viewFields.Add(field);
                 view.Update();
             }
         }
