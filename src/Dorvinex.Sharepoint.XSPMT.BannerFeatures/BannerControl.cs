@@ -20,7 +20,6 @@ namespace Dorvinex.Sharepoint.XSPMT.BannerFeatures
                 if (!(Request.RawUrl.Contains("_layouts/vsmenu.aspx")) && Request.RawUrl.Contains(".aspx") && Request.RequestType != "POST")
                 {
                     BannerConfigItem bannerConfigItem = null;
-                    string siteID = string.Empty;
 
                     Guid siteId = Guid.Empty;
                     string siteUrl = "";

@@ -1,5 +1,4 @@
 using System;
-using System.Linq;
 using Microsoft.SharePoint;
 using System.Web.UI.WebControls;
 using System.Web.UI;

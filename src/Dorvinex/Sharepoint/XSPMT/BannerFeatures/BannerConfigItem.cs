@@ -115,7 +115,7 @@ namespace Dorvinex.Sharepoint.XSPMT.BannerFeatures
                 using (var site = centralWeb.Sites[0])
                 using (var web = site.OpenWeb())
                 {
-                    Microsoft.SharePoint.SPList configList = null;
+                    SPList configList = null;
                     try
                     {
                         // The indexer throws when no list has that name, so the exception is the
@@ -126,7 +126,7 @@ namespace Dorvinex.Sharepoint.XSPMT.BannerFeatures
                     if (configList == null)
                     {
                         web.AllowUnsafeUpdates = true;
-                        web.Lists.Add("XSPMT Config", "Configurations for XSPMT Banner", Microsoft.SharePoint.SPListTemplateType.GenericList);
+                        web.Lists.Add("XSPMT Config", "Configurations for XSPMT Banner", SPListTemplateType.GenericList);
                         configList = web.Lists["XSPMT Config"];
 
                         AddField("Activated", configList, SPFieldType.Boolean);
@@ -143,13 +143,15 @@ namespace Dorvinex.Sharepoint.XSPMT.BannerFeatures
             });
         }
 
+        #endregion
+
         #region Private Methods
 
         /// <summary>
         /// Adds a required column and shows it in the default view; an existing column of that name
         /// is left as it is.
         /// </summary>
-        private static void AddField(string pFieldName, Microsoft.SharePoint.SPList configList, SPFieldType pFieldType)
+        private static void AddField(string pFieldName, SPList configList, SPFieldType pFieldType)
         {
             var fields = configList.Fields;
             if (!fields.ContainsField(pFieldName))
@@ -163,7 +165,7 @@ namespace Dorvinex.Sharepoint.XSPMT.BannerFeatures
             }
         }
 
-        private static void InitializeConfigList(Microsoft.SharePoint.SPList configList)
+        private static void InitializeConfigList(SPList configList)
         {
             var farm = SPFarm.Local;
             if (farm != null)
@@ -191,8 +193,6 @@ namespace Dorvinex.Sharepoint.XSPMT.BannerFeatures
                 }
             }
         }
-        #endregion
-
         #endregion
     }
 }
