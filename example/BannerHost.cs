@@ -40,10 +40,10 @@ public class BannerHost : MarshalByRefObject
         intranet.Sites.Add(url);
     }
 
-    /// <summary>Runs the feature receiver of part "001" or "002", as SharePoint does on activation.</summary>
+    /// <summary>Runs the feature receiver of the part named by its assembly, as SharePoint does on activation.</summary>
     public void Activate(string part)
     {
-        SPFeatureReceiver receiver = part == "001"
+        SPFeatureReceiver receiver = part == "Dorvinex.Sharepoint.XSPMT.BannerFeatures"
             ? new Dorvinex.Sharepoint.XSPMT.BannerFeatures.BannerFeatureReceiver()
             : (SPFeatureReceiver)new XSPMTFeaturesV4.Features.BannerFeature.BannerFeatureEventReceiver();
         receiver.FeatureActivated(new SPFeatureReceiverProperties());
@@ -64,7 +64,7 @@ public class BannerHost : MarshalByRefObject
     public string Render(string part, string method, string url)
     {
         Page page = new Page();
-        page.Controls.Add(part == "001"
+        page.Controls.Add(part == "Dorvinex.Sharepoint.XSPMT.BannerFeatures"
             ? new Dorvinex.Sharepoint.XSPMT.BannerFeatures.BannerControl()
             : (Control)new XSPMTFeaturesV4.ControlTemplates.XSPMTFeaturesV4.BannerControl());
         page.Controls.Add(new LiteralControl("<p>Page content</p>"));
@@ -99,8 +99,8 @@ public class BannerHost : MarshalByRefObject
         BannerHost host = Start(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\')));
         host.AddSite("http://intranet");
         host.AddSite("http://intranet/sites/hr");
-        host.Activate("001");
-        host.Activate("002");
+        host.Activate("Dorvinex.Sharepoint.XSPMT.BannerFeatures");
+        host.Activate("XSPMTFeaturesV4");
         host.SwitchOn("http://intranet/sites/hr", "&lt;b&gt;HR moves to the new farm on Friday&lt;/b&gt;");
         host.AddSite("http://intranet/sites/projects");
         string method = "GET";
@@ -111,7 +111,7 @@ public class BannerHost : MarshalByRefObject
                 method = "POST";
                 continue;
             }
-            foreach (string part in new[] { "001", "002" })
+            foreach (string part in new[] { "Dorvinex.Sharepoint.XSPMT.BannerFeatures", "XSPMTFeaturesV4" })
             {
                 Console.WriteLine("{0} {1} {2}: {3}", part, method, arg, host.Render(part, method, arg));
             }
