@@ -15,6 +15,9 @@ using Microsoft.SharePoint.Administration;
 /// </summary>
 public class BannerHost : MarshalByRefObject
 {
+    /// <summary>The parts, each named by its assembly.</summary>
+    public const string OlderPart = "Dorvinex.Sharepoint.XSPMT.BannerFeatures", V4Part = "XSPMTFeaturesV4";
+
     private readonly SPWebApplication intranet = new SPWebApplication();
 
     /// <summary>
@@ -40,10 +43,10 @@ public class BannerHost : MarshalByRefObject
         intranet.Sites.Add(url);
     }
 
-    /// <summary>Runs the feature receiver of the part named by its assembly, as SharePoint does on activation.</summary>
+    /// <summary>Runs the feature receiver of OlderPart or V4Part, as SharePoint does on activation.</summary>
     public void Activate(string part)
     {
-        SPFeatureReceiver receiver = part == "Dorvinex.Sharepoint.XSPMT.BannerFeatures"
+        SPFeatureReceiver receiver = part == OlderPart
             ? new Dorvinex.Sharepoint.XSPMT.BannerFeatures.BannerFeatureReceiver()
             : (SPFeatureReceiver)new XSPMTFeaturesV4.Features.BannerFeature.BannerFeatureEventReceiver();
         receiver.FeatureActivated(new SPFeatureReceiverProperties());
@@ -64,7 +67,7 @@ public class BannerHost : MarshalByRefObject
     public string Render(string part, string method, string url)
     {
         Page page = new Page();
-        page.Controls.Add(part == "Dorvinex.Sharepoint.XSPMT.BannerFeatures"
+        page.Controls.Add(part == OlderPart
             ? new Dorvinex.Sharepoint.XSPMT.BannerFeatures.BannerControl()
             : (Control)new XSPMTFeaturesV4.ControlTemplates.XSPMTFeaturesV4.BannerControl());
         page.Controls.Add(new LiteralControl("<p>Page content</p>"));
@@ -99,8 +102,8 @@ public class BannerHost : MarshalByRefObject
         BannerHost host = Start(Path.GetDirectoryName(AppDomain.CurrentDomain.BaseDirectory.TrimEnd('/', '\\')));
         host.AddSite("http://intranet");
         host.AddSite("http://intranet/sites/hr");
-        host.Activate("Dorvinex.Sharepoint.XSPMT.BannerFeatures");
-        host.Activate("XSPMTFeaturesV4");
+        host.Activate(OlderPart);
+        host.Activate(V4Part);
         host.SwitchOn("http://intranet/sites/hr", "&lt;b&gt;HR moves to the new farm on Friday&lt;/b&gt;");
         host.AddSite("http://intranet/sites/projects");
         string method = "GET";
@@ -111,7 +114,7 @@ public class BannerHost : MarshalByRefObject
                 method = "POST";
                 continue;
             }
-            foreach (string part in new[] { "Dorvinex.Sharepoint.XSPMT.BannerFeatures", "XSPMTFeaturesV4" })
+            foreach (string part in new[] { OlderPart, V4Part })
             {
                 Console.WriteLine("{0} {1} {2}: {3}", part, method, arg, host.Render(part, method, arg));
             }

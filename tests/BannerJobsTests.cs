@@ -24,7 +24,7 @@ public class BannerJobsTests
         return host.ListView().Split(new[] { Environment.NewLine }, StringSplitOptions.None);
     }
 
-    [Theory, InlineData("Dorvinex.Sharepoint.XSPMT.BannerFeatures"), InlineData("XSPMTFeaturesV4")]
+    [Theory, InlineData(BannerHost.OlderPart), InlineData(BannerHost.V4Part)]
     public void ActivationBuildsTheListOnceWithASwitchedOffRowPerContentSite(string part)
     {
         BannerHost host = NewHost("http://intranet", Hr);
@@ -34,12 +34,12 @@ public class BannerJobsTests
         Assert.Equal(new[] { "http://intranet | False", Hr + " | False" },
             rows.Skip(1).Select(row => string.Join(" | ", row.Split(new[] { " | " }, StringSplitOptions.None).Take(2))));
 
-        host.Activate("Dorvinex.Sharepoint.XSPMT.BannerFeatures");
-        host.Activate("XSPMTFeaturesV4");
+        host.Activate(BannerHost.OlderPart);
+        host.Activate(BannerHost.V4Part);
         Assert.Equal(rows, Rows(host));
     }
 
-    [Theory, InlineData("Dorvinex.Sharepoint.XSPMT.BannerFeatures"), InlineData("XSPMTFeaturesV4")]
+    [Theory, InlineData(BannerHost.OlderPart), InlineData(BannerHost.V4Part)]
     public void BannerShowsDecodedOnlyOnGetsOfTheSwitchedOnSitesAspxPages(string part)
     {
         BannerHost host = NewHost("http://intranet", Hr);
@@ -53,7 +53,7 @@ public class BannerJobsTests
         Assert.Equal(Content, host.Render(part, "GET", Hr + "/Shared Documents/plan.docx"));
     }
 
-    [Theory, InlineData("Dorvinex.Sharepoint.XSPMT.BannerFeatures"), InlineData("XSPMTFeaturesV4")]
+    [Theory, InlineData(BannerHost.OlderPart), InlineData(BannerHost.V4Part)]
     public void NewSiteGetsOneSwitchedOffDefaultRowOnItsFirstView(string part)
     {
         BannerHost host = NewHost("http://intranet");
@@ -68,7 +68,7 @@ public class BannerJobsTests
         Assert.Contains("Final Migration of", rows[2]);
     }
 
-    [Theory, InlineData("Dorvinex.Sharepoint.XSPMT.BannerFeatures"), InlineData("XSPMTFeaturesV4")]
+    [Theory, InlineData(BannerHost.OlderPart), InlineData(BannerHost.V4Part)]
     public void PageStillRendersWithoutTheListOrASiteCollection(string part)
     {
         BannerHost host = NewHost("http://intranet");
